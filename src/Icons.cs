@@ -59,9 +59,7 @@ namespace OmniMap
             Diamond = Reg("diamond", Make(64, (x, y) => Mathf.Abs(x) + Mathf.Abs(y) < 0.85f));
             Square = Reg("square", Make(64, (x, y) => Mathf.Abs(x) < 0.7f && Mathf.Abs(y) < 0.7f));
             Cross = Reg("cross", Make(64, (x, y) => (Mathf.Abs(x) < 0.2f && Mathf.Abs(y) < 0.8f) || (Mathf.Abs(y) < 0.2f && Mathf.Abs(x) < 0.8f)));
-            // Registered as "tri" while ShapeIds lists "triangle", so Get("triangle") finds no
-            // procedural entry and has no game key either, and returns the diamond.
-            Triangle = Reg("tri", Make(64, (x, y) => InPoly(x, y, new[] { new Vector2(0f, 0.85f), new Vector2(0.8f, -0.7f), new Vector2(-0.8f, -0.7f) })));
+            Triangle = Reg("triangle", Make(64, (x, y) => InPoly(x, y, new[] { new Vector2(0f, 0.85f), new Vector2(0.8f, -0.7f), new Vector2(-0.8f, -0.7f) })));
             Arrow = Reg("arrow", Make(96, (x, y) => InPoly(x, y, new[] { new Vector2(0f, 0.95f), new Vector2(0.72f, -0.85f), new Vector2(0f, -0.45f), new Vector2(-0.72f, -0.85f) })));
             Star = Reg("star", Make(96, (x, y) =>
             {
