@@ -481,8 +481,8 @@ public class Hud {
         if (best.marker != null) { Routes.ActiveMarker = best.marker; Routes.Say(Localizer.Get("Route to marker #","Маршрут к метке №") + best.marker.number); return; }
         if (best.ent != null) {
             // Clicking the entity that is already routed clears its route instead of setting it
-            // again.
-            if (Routes.Selected == best.ent) { Routes.Selected = null; Routes.Say(Localizer.Get("Route cleared", "Маршрут убран")); }
+            // again. Scan rebuilds its entries every pass, so the anchors are compared.
+            if (Routes.Selected != null && Routes.Selected.anchor == best.ent.anchor) { Routes.Selected = null; Routes.Say(Localizer.Get("Route cleared", "Маршрут убран")); }
             else { Routes.Selected = best.ent; Routes.Say(Localizer.Get("Route to: ", "Маршрут: ") + best.ent.name); }
         }
     }
@@ -541,7 +541,7 @@ public class Hud {
                 if (full || !ModConfig.MiniEdge.Value || !info.key) continue;
                 p = v.ClampToEdge(p, edgeSz); edge = true; sz *= 0.8f;
             }
-            bool selected = Routes.Selected == e;
+            bool selected = Routes.Selected != null && Routes.Selected.anchor == e.anchor;
             DrawObj(e, info, p, sz, edge, selected);
 
             if (ModConfig.MiniElevation.Value && !edge) ElevationMark(p, sz, wp.y - MePos.y, eThr);

@@ -13,7 +13,8 @@ namespace UnityEngine
     {
         internal static readonly List<Object> live = new List<Object>();
         internal bool destroyed;
-        public string name = "";
+        string ownName = "";
+        public virtual string name { get { return ownName; } set { ownName = value; } }
         public HideFlags hideFlags;
 
         public Object() { live.Add(this); }
@@ -98,6 +99,7 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
+        public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
         internal override bool Dead => destroyed || gameObject == null;
         public T GetComponent<T>() where T : class { return gameObject.GetComponent<T>(); }
         public T[] GetComponentsInChildren<T>() where T : class { return gameObject.GetComponentsInChildren<T>(); }
