@@ -29,7 +29,6 @@ namespace BepInEx
 
     public class PluginInfo
     {
-        public BepInPlugin Metadata;
         public string Location;
     }
 
@@ -42,7 +41,7 @@ namespace BepInEx
         protected BaseUnityPlugin()
         {
             var meta = GetType().GetCustomAttribute<BepInPlugin>();
-            Info = new PluginInfo { Metadata = meta, Location = GetType().Assembly.Location };
+            Info = new PluginInfo { Location = GetType().Assembly.Location };
             Logger = new ManualLogSource(meta.Name);
             Config = new ConfigFile(Path.Combine(Paths.ConfigPath, meta.GUID + ".cfg"), true);
         }

@@ -265,8 +265,7 @@ namespace RoR2.Navigation
     {
         public struct Waypoint { public NodeIndex nodeIndex; }
         internal readonly List<Waypoint> waypoints = new List<Waypoint>();
-        public NodeGraph nodeGraph;
-        public Path(NodeGraph g) { nodeGraph = g; }
+        public Path(NodeGraph g) { }
         public int waypointsCount => waypoints.Count;
         public Waypoint this[int i] => waypoints[i];
         public void Dispose() { waypoints.Clear(); }

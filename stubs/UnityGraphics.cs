@@ -43,13 +43,12 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        readonly Dictionary<string, int> ints = new Dictionary<string, int>();
         public Shader shader;
         public Texture mainTexture;
         public Material(Shader s) { shader = s; }
         public bool HasProperty(string p) { return Array.IndexOf(shader.properties, p) >= 0; }
-        public void SetInt(string p, int v) { ints[p] = v; }
-        public int GetInt(string p) { return ints.TryGetValue(p, out var v) ? v : 0; }
+        /// <summary>No renderer reads the properties, so setting one does nothing.</summary>
+        public void SetInt(string p, int v) { }
         public bool SetPass(int pass) { return true; }
     }
 
@@ -222,7 +221,6 @@ namespace UnityEngine
         }
         public static readonly List<Item> Items = new List<Item>();
         internal static void Add(Item i) { Items.Add(i); }
-        public static IEnumerable<string> Texts => Items.Where(i => !string.IsNullOrEmpty(i.text)).Select(i => i.text);
     }
 }
 

@@ -68,7 +68,6 @@ namespace UnityEngine
         public GUIStyle button = new GUIStyle { alignment = TextAnchor.MiddleCenter, padding = new RectOffset(6, 6, 3, 3) };
         public GUIStyle box = new GUIStyle { alignment = TextAnchor.UpperCenter, padding = new RectOffset(4, 4, 4, 4) };
         public GUIStyle toggle = new GUIStyle { padding = new RectOffset(16, 2, 2, 2) };
-        public GUIStyle window = new GUIStyle { padding = new RectOffset(8, 8, 20, 8) };
     }
 
     public static class GUIUtility

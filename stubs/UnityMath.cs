@@ -26,7 +26,6 @@ namespace UnityEngine
         public static float Clamp(float v, float lo, float hi) { return v < lo ? lo : v > hi ? hi : v; }
         public static int Clamp(int v, int lo, int hi) { return v < lo ? lo : v > hi ? hi : v; }
         public static float Clamp01(float v) { return Clamp(v, 0f, 1f); }
-        public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
         public static float Repeat(float t, float len) { return Clamp(t - Floor(t / len) * len, 0f, len); }
         // Unity rounds halves to even, as Math.Round does by default.
         public static int RoundToInt(float v) { return (int)Math.Round(v); }
@@ -69,7 +68,6 @@ namespace UnityEngine
         public float magnitude => Mathf.Sqrt(sqrMagnitude);
         public Vector3 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
         public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
-        public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
         public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
@@ -104,7 +102,6 @@ namespace UnityEngine
         {
             return Axis(Vector3.up, y) * Axis(Vector3.right, x) * Axis(Vector3.forward, z);
         }
-        public static Quaternion Euler(Vector3 e) { return Euler(e.x, e.y, e.z); }
 
         public Vector3 eulerAngles
         {
@@ -118,7 +115,6 @@ namespace UnityEngine
                 float ez = Mathf.Atan2(m10, m11) * Mathf.Rad2Deg;
                 return new Vector3(Mathf.Repeat(ex, 360f), Mathf.Repeat(ey, 360f), Mathf.Repeat(ez, 360f));
             }
-            set { this = Euler(value); }
         }
 
         public static Quaternion Inverse(Quaternion q) { return new Quaternion(-q.x, -q.y, -q.z, q.w); }
@@ -153,10 +149,6 @@ namespace UnityEngine
         {
             float r = deg * Mathf.Deg2Rad, c = Mathf.Cos(r), s = Mathf.Sin(r);
             var m = identity; m.m00 = c; m.m01 = -s; m.m10 = s; m.m11 = c; return m;
-        }
-        public Vector3 MultiplyPoint3x4(Vector3 p)
-        {
-            return new Vector3(m00 * p.x + m01 * p.y + m02 * p.z + m03, m10 * p.x + m11 * p.y + m12 * p.z + m13, m20 * p.x + m21 * p.y + m22 * p.z + m23);
         }
         float this[int r, int c]
         {
@@ -202,7 +194,6 @@ namespace UnityEngine
                          case 3: return new Color(p, q, v); case 4: return new Color(t, p, v); default: return new Color(v, p, q); }
         }
         public static Color operator *(Color x, Color y) { return new Color(x.r * y.r, x.g * y.g, x.b * y.b, x.a * y.a); }
-        public static Color operator *(Color x, float k) { return new Color(x.r * k, x.g * k, x.b * k, x.a * k); }
         public static bool operator ==(Color x, Color y) { return Math.Abs(x.r - y.r) + Math.Abs(x.g - y.g) + Math.Abs(x.b - y.b) + Math.Abs(x.a - y.a) < 1e-5f; }
         public static bool operator !=(Color x, Color y) { return !(x == y); }
         public static implicit operator Color(Color32 c) { return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f); }
@@ -240,7 +231,6 @@ namespace UnityEngine
     {
         public float x, y, width, height;
         public Rect(float x, float y, float w, float h) { this.x = x; this.y = y; width = w; height = h; }
-        public static Rect zero => new Rect(0, 0, 0, 0);
         public float xMin => x;
         public float yMin => y;
         public float xMax => x + width;
@@ -254,8 +244,6 @@ namespace UnityEngine
     {
         public Vector3 center, size;
         public Bounds(Vector3 center, Vector3 size) { this.center = center; this.size = size; }
-        public Vector3 min => center - size * 0.5f;
-        public Vector3 max => center + size * 0.5f;
     }
 
     public struct Ray

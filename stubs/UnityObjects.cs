@@ -62,7 +62,6 @@ namespace UnityEngine
 
         public GameObject gameObject => this;
         public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-        public void SetActive(bool on) { activeSelf = on; }
 
         void Attach(Component c) { c.gameObject = this; components.Add(c); }
 
@@ -126,8 +125,7 @@ namespace UnityEngine
         internal readonly List<Transform> children = new List<Transform>();
         public Vector3 position;
         public Quaternion rotation = Quaternion.identity;
-        public Vector3 localScale = Vector3.one;
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
+        public Vector3 eulerAngles => rotation.eulerAngles;
         public Vector3 forward => rotation * Vector3.forward;
         public Transform parent
         {
