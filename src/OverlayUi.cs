@@ -178,7 +178,6 @@ namespace OmniMap
         {
             if (Event.current.type != EventType.Repaint) return;
             Vector2 m = Event.current.mousePosition;
-            GUI.depth = -1000;
             // The arrow tilted left puts its tip near the mouse point, like a system pointer.
             Icons.Draw(Icons.Arrow, new Vector2(m.x + 5f, m.y + 8f), 20f, Color.white, -25f, true);
         }
