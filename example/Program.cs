@@ -64,8 +64,8 @@ namespace Example
             b.baseNameToken = token;
             b.healthComponent = b.gameObject.AddComponent<HealthComponent>();
             b.inputBank = b.gameObject.AddComponent<InputBankTest>();
-            b.gameObject.AddComponent<TeamComponent>().body = b;
-            b.GetComponent<TeamComponent>().teamIndex = team;
+            var tc = b.gameObject.AddComponent<TeamComponent>();
+            tc.body = b; tc.teamIndex = team;
             return b;
         }
 
