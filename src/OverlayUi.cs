@@ -25,7 +25,7 @@ namespace OmniMap
         static Color cGradB, cBg;
         static bool rainbow;
         static string themeKey;
-        static Texture2D tBg, tPanel, tBtn, tBtnHover, tAccent, tWhite, tPlate;
+        static Texture2D tBg, tPanel, tBtn, tBtnHover, tAccent, tPlate;
 
         static Color C(string hex) { return ModConfig.Hex(hex, Color.black); }
 
@@ -118,7 +118,6 @@ namespace OmniMap
         static void Build()
         {
             if (themeKey == null) UpdateTheme();
-            tWhite = Tex(null, Color.white);
             tPlate = Tex(null, new Color(0f, 0f, 0f, 0.55f));
             Color text = new Color(0.9f, 0.92f, 0.95f);
             GUISkin sk = GUI.skin;
@@ -143,8 +142,9 @@ namespace OmniMap
             // The switch's text sits right of the 30 units that Sw keeps for its knob.
             sSwitch = Style(sk.toggle, 13, text, null);
             sSwitch.padding = new RectOffset(34, 4, 4, 4);
-            sFlat = Style(GUIStyle.none, 0, Color.white, tWhite);
-            sFlatSm = Style(GUIStyle.none, 0, Color.white, tWhite);
+            // Flat white boxes that the caller tints with GUI.color.
+            sFlat = Style(GUIStyle.none, 0, Color.white, GraphicsHelper.White);
+            sFlatSm = Style(GUIStyle.none, 0, Color.white, GraphicsHelper.White);
             sPlate = Style(sk.box, 13, Color.white, tPlate);
             Apply();
         }
