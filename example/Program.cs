@@ -17,6 +17,7 @@ namespace Example
         public static void Main(string[] args)
         {
             var game = new Game(args.Length > 0 ? args[0] : "game");
+            if (args.Length > 1) Language.currentLanguageName = args[1];
             game.LoadPlugins(typeof(OmniMap.Plugin).Assembly);
             game.Frame();
             string line;
@@ -39,6 +40,8 @@ namespace Example
         public SceneDef Stage, NextStage, Menu;
         public NodeGraph Graph;
         public Vector2 Mouse;
+        /// <summary>The camera's and the player's aim's turn about the vertical, in degrees.</summary>
+        public float Yaw;
         public static readonly Vector3 CamOffset = new Vector3(0, 6, -10);
 
         public Game(string folder)
@@ -180,8 +183,8 @@ namespace Example
             Time.frameCount++;
             Time.unscaledDeltaTime = Dt;
             Time.unscaledTime += Dt;
-            // The camera rig follows the body.
-            Cam.transform.position = Player.transform.position + CamOffset;
+            // The camera rig follows the body from behind, whichever way it is turned.
+            Cam.transform.position = Player.transform.position + Quaternion.Euler(0f, Yaw, 0f) * CamOffset;
             Plugins.SendMessage("Update");
             Plugins.SendMessage("LateUpdate");
             foreach (var e in input.Concat(new[] { Ev(EventType.Layout), Ev(EventType.Repaint) }))
@@ -240,6 +243,14 @@ namespace Example
             return done;
         }
 
+        public void Turn(float yaw)
+        {
+            Yaw = yaw;
+            Cam.transform.rotation = Quaternion.Euler(15f, yaw, 0f);
+            Player.inputBank.aimDirection = Cam.transform.forward;
+            Frame();
+        }
+
         public void Quit()
         {
             Plugins.SendMessage("OnApplicationQuit");
@@ -247,24 +258,28 @@ namespace Example
             UnityEngine.Object.Destroy(Plugins);
         }
 
-        static float F(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
-
         /// <summary>One line of the player's input; false when it is not understood.</summary>
         public bool Command(string line)
         {
             var t = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            // Every argument but press's text is a number; a line with one that is not is not understood.
+            var n = new float[t.Length - 1];
+            for (int i = 1; i < t.Length; i++)
+                if (t[0] != "press" && !float.TryParse(t[i], NumberStyles.Float, CultureInfo.InvariantCulture, out n[i - 1])) return false;
             switch (t[0])
             {
-                case "click": Click(F(t[1]), F(t[2]), t.Length > 3 ? int.Parse(t[3]) : 0); break;
-                case "drag": Drag(F(t[1]), F(t[2]), F(t[3]), F(t[4])); break;
-                case "wheel": Wheel(F(t[1]), F(t[2]), F(t[3])); break;
-                case "press": if (!Press(line.Substring(6))) System.Console.WriteLine("no control \"" + line.Substring(6) + "\""); break;
-                case "move": Player.transform.position = new Vector3(F(t[1]), F(t[2]), F(t[3])); Frame(); break;
-                case "ping": Pinger.currentPing = new PingerController.PingInfo { active = true, origin = new Vector3(F(t[1]), F(t[2]), F(t[3])) }; Frame(); break;
-                case "wait": Wait(F(t[1])); break;
-                case "screen": foreach (var i in ScreenTrace.Items) System.Console.WriteLine("  " + i); break;
+                case "click" when n.Length == 2 || n.Length == 3: Click(n[0], n[1], n.Length > 2 ? (int)n[2] : 0); break;
+                case "drag" when n.Length == 4: Drag(n[0], n[1], n[2], n[3]); break;
+                case "wheel" when n.Length == 3: Wheel(n[0], n[1], n[2]); break;
+                case "press" when n.Length > 0: if (!Press(line.Substring(6))) System.Console.WriteLine("no control \"" + line.Substring(6) + "\""); break;
+                case "move" when n.Length == 3: Player.transform.position = new Vector3(n[0], n[1], n[2]); Frame(); break;
+                case "ping" when n.Length == 3: Pinger.currentPing = new PingerController.PingInfo { active = true, origin = new Vector3(n[0], n[1], n[2]) }; Frame(); break;
+                case "turn" when n.Length == 1: Turn(n[0]); break;
+                case "wait" when n.Length == 1: Wait(n[0]); break;
+                case "screen" when n.Length == 0: foreach (var i in ScreenTrace.Items) System.Console.WriteLine("  " + i); break;
                 default:
-                    if (t.Length != 1 || !Enum.TryParse(t[0], out KeyCode k)) return false;
+                    // A key is named; Enum.TryParse would also take a bare number.
+                    if (t.Length != 1 || !char.IsLetter(t[0][0]) || !Enum.TryParse(t[0], out KeyCode k)) return false;
                     Key(k);
                     break;
             }

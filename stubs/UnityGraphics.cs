@@ -210,13 +210,16 @@ namespace UnityEngine
         {
             public string kind, text;
             public Rect rect;
+            /// <summary>Degrees the matrix turned the rect about its centre, clockwise on the screen.</summary>
+            public float turn;
             public Color color;
             public Texture texture;
             public int verts;
             public override string ToString()
             {
                 if (kind == "gl") return "gl " + verts + " verts " + color;
-                return kind + " " + rect + (text != null ? " \"" + text + "\"" : "") + (texture != null ? " tex " + texture.width + "x" + texture.height : "") + " " + color;
+                return kind + " " + rect + (Mathf.Abs(turn) > 0.01f ? " turned " + turn.ToString("F0", System.Globalization.CultureInfo.InvariantCulture) : "")
+                    + (text != null ? " \"" + text + "\"" : "") + (texture != null ? " tex " + texture.width + "x" + texture.height : "") + " " + color;
             }
         }
         public static readonly List<Item> Items = new List<Item>();

@@ -1,8 +1,10 @@
 // Stand-in for the Unity engine's immediate-mode GUI (UnityEngine.GUI, GUILayout and styles).
 // There is no layout engine and no pixels: GUILayout places controls in a plain flow, and every
-// draw in a Repaint pass goes into the ScreenTrace. A button or toggle reports one click when the
-// host has asked to press the control with that text (GUI.Press), unless GUI.enabled is false.
+// draw in a Repaint pass goes into the ScreenTrace, where GUI.matrix puts it. While GUI.enabled, a
+// button or toggle reports one click on a left mouse-up inside it, or when the host has asked to
+// press the control with that text (GUI.Press); a slider takes a left press or drag inside it.
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace UnityEngine
 {
@@ -95,23 +97,43 @@ namespace UnityEngine
 
         internal static bool Repaint => Event.current != null && Event.current.type == EventType.Repaint;
 
-        internal static void Trace(string kind, Rect r, string text, Texture tex = null, Color? tint = null)
+        /// <summary>Where GUI.matrix puts a point of GUI space on the screen.</summary>
+        internal static Vector2 ToScreen(Vector2 p) { var m = matrix; return new Vector2(m.m00 * p.x + m.m01 * p.y + m.m03, m.m10 * p.x + m.m11 * p.y + m.m13); }
+
+        /// <summary>The point of GUI space that GUI.matrix puts at this screen point.</summary>
+        internal static Vector2 FromScreen(Vector2 p)
         {
-            if (Repaint) ScreenTrace.Add(new ScreenTrace.Item { kind = kind, rect = r, text = text, texture = tex, color = tint ?? color });
+            var m = matrix;
+            float det = m.m00 * m.m11 - m.m01 * m.m10, x = p.x - m.m03, y = p.y - m.m13;
+            return new Vector2((m.m11 * x - m.m01 * y) / det, (m.m00 * y - m.m10 * x) / det);
         }
 
-        internal static bool Click(string text)
+        internal static void Trace(string kind, Rect r, string text, Texture tex = null, Color? tint = null)
         {
-            if (pressing == null || text != pressing || !enabled) return false;
+            if (!Repaint) return;
+            // The rect's centre is moved and its size scaled by the matrix; a turn is kept beside it.
+            var m = matrix;
+            float sx = new Vector2(m.m00, m.m10).magnitude, sy = new Vector2(m.m01, m.m11).magnitude;
+            Vector2 c = ToScreen(r.center);
+            ScreenTrace.Add(new ScreenTrace.Item { kind = kind, rect = new Rect(c.x - r.width * sx / 2, c.y - r.height * sy / 2, r.width * sx, r.height * sy),
+                turn = Mathf.Atan2(m.m10, m.m00) * Mathf.Rad2Deg, text = text, texture = tex, color = tint ?? color });
+        }
+
+        internal static bool Click(Rect r, string text)
+        {
+            if (!enabled) return false;
+            var e = Event.current;
+            if (e != null && e.type == EventType.MouseUp && e.button == 0 && r.Contains(e.mousePosition)) { e.Use(); return true; }
+            if (pressing == null || text != pressing) return false;
             pressing = null;
             return true;
         }
 
         public static void Label(Rect r, string text, GUIStyle s) { Trace("label", r, text); }
         public static void Box(Rect r, GUIContent c, GUIStyle s) { Trace("box", r, c.text, s.normal.background); }
-        public static bool Button(Rect r, string text, GUIStyle s) { Trace("button", r, text); return Click(text); }
+        public static bool Button(Rect r, string text, GUIStyle s) { Trace("button", r, text); return Click(r, text); }
         public static bool Button(Rect r, GUIContent c, GUIStyle s) { return Button(r, c.text, s); }
-        public static bool Toggle(Rect r, bool on, string text, GUIStyle s) { Trace(on ? "toggle-on" : "toggle", r, text); return Click(text) ? !on : on; }
+        public static bool Toggle(Rect r, bool on, string text, GUIStyle s) { Trace(on ? "toggle-on" : "toggle", r, text); return Click(r, text) ? !on : on; }
         public static bool Toggle(Rect r, bool on, GUIContent c, GUIStyle s) { return Toggle(r, on, c.text, s); }
         public static void DrawTexture(Rect r, Texture t) { Trace("texture", r, null, t); }
         public static void DrawTexture(Rect r, Texture t, ScaleMode m, bool alpha) { Trace("texture", r, null, t); }
@@ -189,6 +211,15 @@ namespace UnityEngine
         public static void Label(string text, GUIStyle s, params GUILayoutOption[] o) { GUI.Label(GUILayoutUtility.Place(s, text, o), text, s); }
         public static bool Button(string text, GUIStyle s, params GUILayoutOption[] o) { return GUI.Button(GUILayoutUtility.Place(s, text, o), text, s); }
         public static bool Toggle(bool on, string text, GUIStyle s, params GUILayoutOption[] o) { return GUI.Toggle(GUILayoutUtility.Place(s, text, o), on, text, s); }
-        public static float HorizontalSlider(float v, float min, float max, params GUILayoutOption[] o) { GUILayoutUtility.Place(null, "", o); return v; }
+        public static float HorizontalSlider(float v, float min, float max, params GUILayoutOption[] o)
+        {
+            Rect r = GUILayoutUtility.Place(null, "", o);
+            GUI.Trace("slider", r, v.ToString("0.###", CultureInfo.InvariantCulture));
+            var e = Event.current;
+            // The mouse's x across the slider sets the value: min at its left edge, max at its right.
+            if (GUI.enabled && e != null && (e.type == EventType.MouseDown || e.type == EventType.MouseDrag) && e.button == 0 && r.Contains(e.mousePosition))
+            { v = min + (max - min) * Mathf.Clamp((e.mousePosition.x - r.x) / r.width, 0f, 1f); e.Use(); }
+            return v;
+        }
     }
 }

@@ -208,7 +208,10 @@ namespace UnityEngine
         public static Event current;
         public EventType type;
         public KeyCode keyCode;
-        public Vector2 mousePosition, delta;
+        public Vector2 delta;
+        Vector2 screenMouse;
+        /// <summary>The host gives it in screen pixels; it is read in the current GUI.matrix's space, as in Unity.</summary>
+        public Vector2 mousePosition { get { return GUI.FromScreen(screenMouse); } set { screenMouse = value; } }
         public int button;
         public void Use() { type = EventType.Used; }
     }

@@ -61,7 +61,7 @@ namespace OmniMap.Tests
             G.EventSystem.currentSelectedGameObject = null;
             G.Player.transform.position = Vector3.zero;
             G.MoveMouse(1900, 1060);
-            G.Frame();
+            G.Turn(0);
             Routes.ClearAll();
             Routes.Toast = "";
             G.Wait(0.7f);

@@ -29,6 +29,12 @@ namespace OmniMap.Tests
             Assert.True(Shows("1. Windswept Meadow"));
             Assert.Contains(ScreenTrace.Items, i => i.texture == Icons.Get("chest"));
             Assert.Contains(ScreenTrace.Items, i => i.texture == Icons.Get("teleporter"));
+
+            // The minimap turns with the camera: turned to the right, the teleporter ahead is on the left.
+            Vector2 tele = Drawn(Icons.Get("teleporter")) - Drawn(Icons.Arrow);
+            G.Command("turn 90");
+            Vector2 turned = Drawn(Icons.Get("teleporter")) - Drawn(Icons.Arrow);
+            Assert.True((turned - new Vector2(tele.y, -tele.x)).magnitude < 1f);
         }
 
         [Fact]
