@@ -356,7 +356,8 @@ public class Hud {
         else v = new View { center = fullCenter, yaw = 0, halfH = fullHalfH, rect = fullRect };
         Rect bar = new Rect(fullRect.x + 8, fullRect.y + 8, 560 * Mathf.Max(1f, UiS * 0.9f), 30 * UiS);
         bool barHit = bar.Contains(ev.mousePosition);
-        bool mapHit = fullRect.Contains(ev.mousePosition) && !barHit;
+        // The settings window is drawn over the map, so the mouse over it is left to the window.
+        bool mapHit = fullRect.Contains(ev.mousePosition) && !barHit && !Plugin.Instance.Settings.MouseOver();
 
         if (ev.type == EventType.ScrollWheel && mapHit) {
             Vector3 before = v.ToWorld(ev.mousePosition, MePos.y);
@@ -461,7 +462,9 @@ public class Hud {
     // ---------- clicks ----------
     // debug-only entry point: the same hit testing a real left/right click performs
     public void DebugClick(bool right, Vector2 mouse, bool onTele) {
-        // Falls back to a view built from the full-map state when no render exists yet.
+        // Falls back to a view built from the full-map state when no render exists yet. The rect
+        // is computed as DrawFull does, since it stays empty until the full map is first drawn.
+        fullRect = ComputeFullRect();
         View v = fullValid ? fullView
             : new View { center = fullCenter, halfH = fullHalfH, rect = fullRect };
         v.rect = fullRect;

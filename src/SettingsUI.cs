@@ -318,6 +318,14 @@ namespace OmniMap
             return c;
         }
 
+        // A hex colour setting edited with RGB sliders. Like every other control, it marks the
+        // config dirty only on a change.
+        private void HexSliders(ConfigEntry<string> e, Color fallback)
+        {
+            string now = ModConfig.ToHex(ColorSliders(ModConfig.Hex(e.Value, fallback)));
+            if (now != e.Value.ToUpperInvariant()) { e.Value = now; ModConfig.MarkDirty(); }
+        }
+
         private float SliderSimple(string label, float v)
         {
             GUILayout.BeginHorizontal();
@@ -416,7 +424,7 @@ namespace OmniMap
                 Chips(Localizer.Get("Colour", "Цвет"), ModConfig.MiniBorderMode, 4,
                     Localizer.Get("Accent", "Акцент"), Localizer.Get("White", "Белый"), Localizer.Get("Dark", "Тёмный"), Localizer.Get("Custom", "Свой"));
                 if (ModConfig.MiniBorderMode.Value == 3)
-                    ModConfig.MiniBorderHex.Value = ModConfig.ToHex(ColorSliders(ModConfig.Hex(ModConfig.MiniBorderHex.Value, Color.white)));
+                    HexSliders(ModConfig.MiniBorderHex, Color.white);
                 Slider(Localizer.Get("Width", "Толщина"), ModConfig.MiniBorderW, 1f, 8f, "0.0");
             }
         }
@@ -674,13 +682,13 @@ namespace OmniMap
             // Accent index 11 is edited with one set of RGB sliders, and index 12 with two
             // (gradient A and B).
             if (ModConfig.ThemeAccent.Value == 11)
-                ModConfig.AccentHex.Value = ModConfig.ToHex(ColorSliders(ModConfig.Hex(ModConfig.AccentHex.Value, OverlayUi.presetAccent[0])));
+                HexSliders(ModConfig.AccentHex, OverlayUi.presetAccent[0]);
             else if (ModConfig.ThemeAccent.Value == 12)
             {
                 Dim(Localizer.Get("Gradient: color A", "Градиент: цвет A"));
-                ModConfig.GradAHex.Value = ModConfig.ToHex(ColorSliders(ModConfig.Hex(ModConfig.GradAHex.Value, OverlayUi.gradA[0])));
+                HexSliders(ModConfig.GradAHex, OverlayUi.gradA[0]);
                 Dim(Localizer.Get("Gradient: color B", "Градиент: цвет B"));
-                ModConfig.GradBHex.Value = ModConfig.ToHex(ColorSliders(ModConfig.Hex(ModConfig.GradBHex.Value, OverlayUi.gradB[0])));
+                HexSliders(ModConfig.GradBHex, OverlayUi.gradB[0]);
             }
 
             GUILayout.Space(4);
@@ -688,7 +696,7 @@ namespace OmniMap
             ChipGrid(OverlayUi.BgNames(), ModConfig.ThemeBg.Value, 4, i => { ModConfig.ThemeBg.Value = i; ModConfig.MarkDirty(); });
             // Background index 6 gets its own RGB sliders.
             if (ModConfig.ThemeBg.Value == 6)
-                ModConfig.BgHex.Value = ModConfig.ToHex(ColorSliders(ModConfig.Hex(ModConfig.BgHex.Value, OverlayUi.bgPreset[0])));
+                HexSliders(ModConfig.BgHex, OverlayUi.bgPreset[0]);
 
             Section(Localizer.Get("Hotkeys", "Горячие клавиши"));
             Dim(Localizer.Get("Click a key box, then press the new key (Esc - cancel, right click - clear). " +

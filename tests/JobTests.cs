@@ -80,6 +80,15 @@ namespace OmniMap.Tests
             G.Frame();
             Assert.True((Drawn(Icons.Get("teleporter")) - tele).magnitude < 1.5f);
 
+            // The settings window opened over the map keeps the wheel and the drag of its grip.
+            G.Press("Settings");
+            G.Wheel(500, 400, 3);
+            G.Drag(939, 679, 1039, 779);
+            G.Frame();
+            Assert.True((Drawn(Icons.Get("teleporter")) - tele).magnitude < 1.5f);
+            Assert.Contains(ScreenTrace.Items, i => i.kind == "box" && i.rect.ToString() == "(70,50 979x739)");
+            G.Drag(1038, 778, 940, 680);
+
             G.Key(KeyCode.Escape);
             Assert.False(P.Hud.FullOpen);
         }
@@ -181,6 +190,15 @@ namespace OmniMap.Tests
             Assert.Contains("Shape = 1", File.ReadAllText(CfgPath));
             G.Wait(0.6f);
             Assert.Contains("Shape = 0", File.ReadAllText(CfgPath));
+
+            // A custom colour moved with its slider is saved after the quiet time too.
+            G.Press("Settings");
+            G.Press("Custom color");
+            G.Wait(1.6f);
+            Rect red = ScreenTrace.Items[ScreenTrace.Items.FindIndex(i => i.text == "R") + 1].rect;
+            G.Click(red.x, red.center.y);
+            G.Wait(1.6f);
+            Assert.Contains("AccentHex = 009EF2", File.ReadAllText(CfgPath));
 
             ModConfig.DebugCmds.Value = true;
             G.Press("Settings");
