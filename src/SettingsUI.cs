@@ -323,6 +323,8 @@ namespace OmniMap
         private void HexSliders(ConfigEntry<string> e, Color fallback)
         {
             string now = ModConfig.ToHex(ColorSliders(ModConfig.Hex(e.Value, fallback)));
+            // The comparison is against the upper-case form of the stored hex, so a difference
+            // in letter case alone doesn't cause a rewrite.
             if (now != e.Value.ToUpperInvariant()) { e.Value = now; ModConfig.MarkDirty(); }
         }
 
@@ -587,12 +589,7 @@ namespace OmniMap
             // RGB sliders are shown only when a custom colour is stored. Auto colours come from
             // tier or type.
             if (k.HasCustomColor)
-            {
-                string now = ModConfig.ToHex(ColorSliders(ModConfig.Hex(k.colorCfg.Value, k.color)));
-                // The comparison is against the upper-case form of the stored hex, so a difference
-                // in letter case alone doesn't cause a rewrite.
-                if (now != k.colorCfg.Value.ToUpperInvariant()) { k.colorCfg.Value = now; ModConfig.MarkDirty(); }
-            }
+                HexSliders(k.colorCfg, k.color);
             else
                 Dim(Localizer.Get("Auto: chests and shrines use the colour of their tier / type.",
                     "Авто: сундуки и святыни берут цвет своего уровня / вида."));
