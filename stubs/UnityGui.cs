@@ -3,6 +3,7 @@
 // draw in a Repaint pass goes into the ScreenTrace, where GUI.matrix puts it. While GUI.enabled, a
 // button or toggle reports one click on a left mouse-up inside it, or when the host has asked to
 // press the control with that text (GUI.Press); a slider takes a left press or drag inside it.
+// A mouse-up clicks only the control that the left press went down on (Unity's hot control).
 using System.Collections.Generic;
 using System.Globalization;
 
@@ -89,7 +90,7 @@ namespace UnityEngine
         public static int depth;
         public static Matrix4x4 matrix = Matrix4x4.identity;
 
-        static string pressing;
+        static string pressing, hot;
         /// <summary>The host asks for the control with this text to be clicked; null withdraws it.</summary>
         public static void Press(string text) { pressing = text; }
         /// <summary>True while a press waits for its control.</summary>
@@ -123,7 +124,14 @@ namespace UnityEngine
         {
             if (!enabled) return false;
             var e = Event.current;
-            if (e != null && e.type == EventType.MouseUp && e.button == 0 && r.Contains(e.mousePosition)) { e.Use(); return true; }
+            if (e != null && e.button == 0 && (e.type == EventType.MouseDown || e.type == EventType.MouseUp))
+            {
+                // As Unity's hot control: the press makes the control under it hot, and only the hot
+                // control's own release, still inside it, clicks; a release ends it either way.
+                string id = ToScreen(new Vector2(r.x, r.y)) + " " + ToScreen(new Vector2(r.xMax, r.yMax)) + " " + text;
+                if (e.type == EventType.MouseDown && r.Contains(e.mousePosition)) { hot = id; e.Use(); return false; }
+                if (e.type == EventType.MouseUp && hot == id) { hot = null; e.Use(); return r.Contains(e.mousePosition); }
+            }
             if (pressing == null || text != pressing) return false;
             pressing = null;
             return true;
