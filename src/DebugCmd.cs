@@ -30,6 +30,7 @@ namespace OmniMap
         static string pending;
         static float pendingSince, perfSum, perfOn;
         static int perfVsync, perfFps, perfN;
+        static bool perfEnabled;
 
         static string Dir {
             get {
@@ -51,13 +52,13 @@ namespace OmniMap
                     var f = System.IO.Path.Combine(BepInEx.Paths.BepInExRootPath, "omnimap_cmd.txt");
                     if (System.IO.File.Exists(f)) {
                         var ls = System.IO.File.ReadAllLines(f);
+                        // The file is deleted before its lines are queued, so the same commands
+                        // are queued once. Any IO error, such as the file still being written or
+                        // held open, is swallowed and the whole file retried a second later.
+                        System.IO.File.Delete(f);
                         // Blank lines are dropped so they never reach Exec, where an empty first
                         // token would only log an unknown command.
                         foreach (var l in ls) if (l.Trim().Length > 0) queue.Enqueue(l.Trim());
-                        // The file is deleted after reading so the same commands are not queued
-                        // again on the next poll. Any IO error, such as the file still being
-                        // written, is swallowed and retried a second later.
-                        System.IO.File.Delete(f);
                     }
                 } catch {}
             }
@@ -194,6 +195,9 @@ namespace OmniMap
                     // OFF pass ends.
                     perfVsync = QualitySettings.vSyncCount;
                     perfFps = Application.targetFrameRate;
+                    // The map's own setting is saved too, and the map is on for the ON pass.
+                    perfEnabled = ModConfig.Enabled.Value;
+                    ModConfig.Enabled.Value = true;
                     QualitySettings.vSyncCount = 0;
                     // Vsync is off and the cap is raised so frame time reflects the work done
                     // rather than the display rate.
@@ -253,7 +257,7 @@ namespace OmniMap
                         perfSum = 0; perfN = 0; pending = "perf2"; pendingSince = now;
                     } else {
                         Plugin.Log.LogInfo("[perf] map OFF: " + avg.ToString("0.00") + " ms/frame (" + (1000f / avg).ToString("0") + " fps); cost = " + (perfOn - avg).ToString("0.00") + " ms");
-                        ModConfig.Enabled.Value = true;
+                        ModConfig.Enabled.Value = perfEnabled;
                         QualitySettings.vSyncCount = perfVsync;
                         Application.targetFrameRate = perfFps;
                         pending = null;

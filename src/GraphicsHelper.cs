@@ -430,10 +430,10 @@ namespace OmniMap
             GL.Color(new Color(0, 0, 0, 0));
             Vector2 c = new Vector2(rt.width * 0.5f, rt.height * 0.5f);
             float r = Mathf.Min(rt.width, rt.height) * 0.5f;
-            // The cleared ring reaches out to twice the inscribed radius. For a square RT of side
-            // s, r = s/2, so the ring reaches s, which is past the corner distance of about
-            // 0.707·s. Every pixel outside the circle is therefore covered.
-            float aaW = r * 2f; // outer radius of the cleared ring, past the RT's corners
+            // The cleared ring reaches out to the RT's longer side. For an RT of w by h, the
+            // corners lie about 0.707·max(w, h) from the centre at most, so every pixel outside
+            // the circle is covered, however long the RT is.
+            float aaW = Mathf.Max(rt.width, rt.height); // outer radius of the cleared ring, past the RT's corners
             const int seg = 96;
             for (int i = 0; i < seg; i++)
             {

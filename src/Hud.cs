@@ -253,7 +253,7 @@ public class Hud {
             GraphicsHelper.Text(new Rect(r.x, r.y + 2 * UiS + s1.y, r.width, s2.y), l2, fs2, new Color(0.82f, 0.86f, 0.92f), TextAnchor.MiddleCenter, false);
         // The height is recorded only when the label ended up below the map. DrawToast adds it so
         // the toast sits under the label.
-        if (!abv && ty > v.rect.yMax) labelBlockH = h + 6 * UiS;  // beacon toast below must not overlap
+        if (ty > v.rect.yMax) labelBlockH = h + 6 * UiS;  // beacon toast below must not overlap
     }
 
     void DrawCone(View v) {
