@@ -40,8 +40,8 @@ namespace OmniMap
         };
 
         /// <summary>
-        /// Ids missing from ShapeIds are rejected even when Get would resolve them, e.g. "disc",
-        /// "ring" or "barrel".
+        /// Ids missing from ShapeIds are rejected even when Get would resolve them, e.g. "disc"
+        /// or "barrel".
         /// </summary>
         public static bool Has(string id) => Array.IndexOf(ShapeIds, id) >= 0;
         public static bool IsDirectional(string id) => id == "arrow" || id == "triangle";
