@@ -1,10 +1,6 @@
 using System.Collections.Generic;
-using BepInEx;
-using BepInEx.Configuration;
 using UnityEngine;
 using RoR2;
-using UI = UnityEngine.UI;
-using MapCamera = UnityEngine.Camera;
 
 namespace OmniMap {
 public class Hud {

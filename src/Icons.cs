@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using RoR2;
 using UnityEngine;
 
 namespace OmniMap

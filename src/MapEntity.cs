@@ -1,5 +1,4 @@
 using RoR2;
-using RoR2.HudOverlay;
 using UnityEngine;
 
 namespace OmniMap

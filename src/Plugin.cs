@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
 using BepInEx;
-using BepInEx.Bootstrap;
-using BepInEx.Configuration;
 using RoR2;
-using RoR2.ConVar;
 using RoR2.UI;
 using Rewired;
 using UnityEngine;
-using UnityEngine.EventSystems;
 
 namespace OmniMap
 {

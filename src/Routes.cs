@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
-using BepInEx;
-using EntityStates;
 using RoR2;
 using RoR2.Navigation;
-using RoR2.UI;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 namespace OmniMap
 {

@@ -48,11 +48,6 @@ namespace BepInEx
     }
 }
 
-namespace BepInEx.Bootstrap
-{
-    public static class Chainloader { }
-}
-
 namespace BepInEx.Logging
 {
     public class ManualLogSource

@@ -1,6 +1,6 @@
-// Stand-in for the game's own assemblies (RoR2, RoR2.UI, RoR2.Navigation, RoR2.ConVar,
-// EntityStates, RoR2.HudOverlay): plain data holders that the host fills, a token table, team
-// lists, and a ground node graph that really searches its links.
+// Stand-in for the game's own assemblies (RoR2, RoR2.UI, RoR2.Navigation, RoR2.ConVar): plain
+// data holders that the host fills, a token table, team lists, and a ground node graph that
+// really searches its links.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -291,14 +291,4 @@ namespace RoR2.UI
         public static readonly List<MPEventSystem> readOnlyInstancesList = new List<MPEventSystem>();
         public int cursorOpenerCount;
     }
-}
-
-namespace RoR2.HudOverlay
-{
-    public class OverlayController { }
-}
-
-namespace EntityStates
-{
-    public class EntityState { }
 }

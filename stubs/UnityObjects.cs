@@ -337,11 +337,6 @@ namespace UnityEngine
     }
 }
 
-namespace UnityEngine.SceneManagement
-{
-    public static class SceneManager { }
-}
-
 namespace UnityEngine
 {
     public class Renderer : Component
