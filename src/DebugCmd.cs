@@ -305,7 +305,7 @@ namespace OmniMap
             foreach (var k in Icons.GameKeys) {
                 var t = Icons.Get(k.Key);
                 Icons.SavePng(t, Path.Combine(Dir, "icon_" + k.Key + ".png"));
-                Plugin.Log.LogInfo("icon " + k.Key + " game=" + Icons.IsGame(k.Key) + " " + t.width + "x" + t.height + " fmt=" + (t is Texture2D ? ((Texture2D)t).format.ToString() : "?"));
+                Plugin.Log.LogInfo("icon " + k.Key + " game=" + Icons.IsGame(k.Key) + " " + t.width + "x" + t.height + " fmt=" + (t is Texture2D t2d ? t2d.format.ToString() : "?"));
             }
             Plugin.Log.LogInfo("shaders: " + GraphicsHelper.ShaderReport);
         }
@@ -324,8 +324,8 @@ namespace OmniMap
                 sb.AppendLine("   terrain " + t.name + " layer=" + LayerMask.LayerToName(t.gameObject.layer) + " draw=" + t.drawHeightmap + " enabled=" + t.enabled + " pos=" + t.transform.position + " size=" + t.terrainData.size + " mat=" + (t.materialTemplate != null ? t.materialTemplate.shader.name : "default"));
 
             foreach (var r in UnityEngine.Object.FindObjectsOfType<Renderer>()) {
-                // Only enabled renderers on layer 11 are listed as WORLD.
-                if (r.gameObject.layer != 11 || !r.enabled) continue;
+                // Only enabled renderers on the world layer are listed as WORLD.
+                if (r.gameObject.layer != RoR2.LayerIndex.world.intVal || !r.enabled) continue;
                 string sh = "";
                 foreach (var m in r.sharedMaterials) if (m != null && m.shader != null) sh += m.shader.name + "; ";
                 sb.AppendLine("   WORLD " + Hier(r.gameObject) + " b=" + r.bounds.center + " sz=" + r.bounds.size + " cast=" + r.shadowCastingMode + " sh=" + sh);

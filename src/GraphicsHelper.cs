@@ -433,15 +433,15 @@ namespace OmniMap
             // The cleared ring reaches out to the RT's longer side. For an RT of w by h, the
             // corners lie about 0.707·max(w, h) from the centre at most, so every pixel outside
             // the circle is covered, however long the RT is.
-            float aaW = Mathf.Max(rt.width, rt.height); // outer radius of the cleared ring, past the RT's corners
+            float outer = Mathf.Max(rt.width, rt.height);
             const int seg = 96;
             for (int i = 0; i < seg; i++)
             {
                 float a0 = i / (float)seg * Mathf.PI * 2f, a1 = (i + 1) / (float)seg * Mathf.PI * 2f;
                 Vector2 p0 = c + new Vector2(Mathf.Cos(a0), Mathf.Sin(a0)) * r;
                 Vector2 p1 = c + new Vector2(Mathf.Cos(a1), Mathf.Sin(a1)) * r;
-                Vector2 e0 = c + new Vector2(Mathf.Cos(a0), Mathf.Sin(a0)) * aaW;
-                Vector2 e1 = c + new Vector2(Mathf.Cos(a1), Mathf.Sin(a1)) * aaW;
+                Vector2 e0 = c + new Vector2(Mathf.Cos(a0), Mathf.Sin(a0)) * outer;
+                Vector2 e1 = c + new Vector2(Mathf.Cos(a1), Mathf.Sin(a1)) * outer;
                 V(p0); V(e0); V(e1);
                 V(p0); V(e1); V(p1);
             }

@@ -253,13 +253,13 @@ public class Hud {
     }
 
     void DrawCone(View v) {
-        const float half = 34f; float L = v.halfH * 0.92f;
+        const float half = 34f; float reach = v.halfH * 0.92f;
         Vector2 o = v.ToScreen(MePos);
         var pts = new List<Vector2>();
         for (int i = 0; i <= 10; i++) {
             // The cone covers 34° on each side of the camera yaw, drawn as 11 points 6.8° apart.
             float a = (CamYaw - half + 2f * half * i / 10f) * Mathf.Deg2Rad;
-            Vector3 w = MePos + new Vector3(Mathf.Sin(a), 0, Mathf.Cos(a)) * L;
+            Vector3 w = MePos + new Vector3(Mathf.Sin(a), 0, Mathf.Cos(a)) * reach;
             pts.Add(v.ToScreen(w));
         }
         Color c = OverlayUi.cAccent; c.a = 0.20f;
@@ -688,12 +688,11 @@ public class Hud {
     // wall-clock timer: Update() isn't called while the game is paused (Time.scale = 0)
     void DrawToast() {
         if (Time.unscaledTime > Routes.ToastUntil || string.IsNullOrEmpty(Routes.Toast)) return;
-        float us = UiS;
         Rect plate = FullOpen ? fullRect : MiniRect;
         // On the mini-map, the toast is kept at least 24 px above the screen bottom.
-        float ty = FullOpen ? fullRect.yMax - 60 * us : Mathf.Min(plate.yMax + 6 + labelBlockH, Screen.height - 24f);
-        GraphicsHelper.Text(new Rect(plate.x - 40, ty, plate.width + 80, 22 * us), Routes.Toast,
-                 Mathf.RoundToInt(14 * us), new Color(1f, 0.9f, 0.4f), TextAnchor.MiddleCenter, true);
+        float ty = FullOpen ? fullRect.yMax - 60 * UiS : Mathf.Min(plate.yMax + 6 + labelBlockH, Screen.height - 24f);
+        GraphicsHelper.Text(new Rect(plate.x - 40, ty, plate.width + 80, 22 * UiS), Routes.Toast,
+                 Mathf.RoundToInt(14 * UiS), new Color(1f, 0.9f, 0.4f), TextAnchor.MiddleCenter, true);
     }
 }
 }

@@ -146,8 +146,8 @@ namespace OmniMap
                     RenderSettings.fog = false;
                     // Flat ambient, brightness driven by the Light setting.
                     RenderSettings.ambientMode = AmbientMode.Flat;
-                    float T = ModConfig.TerrainLight.Value;
-                    float amb = OvAmb >= 0f ? OvAmb : T * 0.5f;
+                    float brightness = ModConfig.TerrainLight.Value;
+                    float amb = OvAmb >= 0f ? OvAmb : brightness * 0.5f;
                     var flat = new Color(amb, amb, amb * 1.05f, 1f);
                     RenderSettings.ambientLight = flat;
                     // The probe is overwritten as well, since ambient probe lighting would
@@ -158,7 +158,7 @@ namespace OmniMap
                     QualitySettings.shadows = ShadowQuality.Disable;
                     // a lower LOD is enough for the map
                     QualitySettings.lodBias = 0.5f;
-                    light.intensity = OvLight >= 0f ? OvLight : T * 0.8f;
+                    light.intensity = OvLight >= 0f ? OvLight : brightness * 0.8f;
                     // A near-zero intensity turns the light off completely.
                     light.enabled = light.intensity > 0.001f;
                     cam.Render();

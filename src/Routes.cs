@@ -98,9 +98,9 @@ namespace OmniMap
             if (cam == null) return;
             Ray r = new Ray(cam.transform.position, cam.transform.forward);
             const float reach = 2000f;
-            RaycastHit hit; LayerIndex world = LayerIndex.world;
+            RaycastHit hit;
             // Only the world layer is hit, triggers are ignored and the ray reaches 2000 units.
-            if (Physics.Raycast(r, out hit, reach, world.mask, QueryTriggerInteraction.Ignore))
+            if (Physics.Raycast(r, out hit, reach, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
             { AddMarker(hit.point); return; }
             Say(Localizer.Get("Nothing under the crosshair", "Под прицелом ничего нет"));
         }
@@ -110,10 +110,8 @@ namespace OmniMap
         public static Vector3 GroundAt(Vector3 p, float fromY)
         {
             Vector3 o = new Vector3(p.x, fromY, p.z);
-            Vector3 h = Vector3.down;
-            float len = 800f;
-            RaycastHit hit; LayerIndex world = LayerIndex.world;
-            if (Physics.Raycast(o, h, out hit, len, world.mask, QueryTriggerInteraction.Ignore))
+            RaycastHit hit;
+            if (Physics.Raycast(o, Vector3.down, out hit, 800f, LayerIndex.world.mask, QueryTriggerInteraction.Ignore))
                 return hit.point;
             return new Vector3(p.x, fromY - 10f, p.z);
         }

@@ -58,7 +58,7 @@ namespace OmniMap
         /// Null becomes "" so the lowercase substring checks never see null. Unity appends
         /// "(Clone)" to instantiated objects, and it is removed here.
         /// </summary>
-        static string Clean(string n) { if (n == null) return ""; n = n.Replace("(Clone)", "").Trim(); return n; }
+        static string Clean(string n) { if (n == null) return ""; return n.Replace("(Clone)", "").Trim(); }
 
         // -------------------------------------------------- living characters
 

@@ -55,9 +55,9 @@ namespace OmniMap
         {
             // Exact inverse of ToScreen for the same height y: the perspective is undone first,
             // then the rotation.
-            float p_ = Persp(y);
-            float x = (p.x - rect.center.x) / (rect.width * 0.5f) * halfW / p_;
-            float z = -(p.y - rect.center.y) / (rect.height * 0.5f) * halfH / p_;
+            float persp = Persp(y);
+            float x = (p.x - rect.center.x) / (rect.width * 0.5f) * halfW / persp;
+            float z = -(p.y - rect.center.y) / (rect.height * 0.5f) * halfH / persp;
             float r = yaw * Mathf.Deg2Rad;
             float s = Mathf.Sin(r), c = Mathf.Cos(r);
             return new Vector3(center.x + x * c + z * s, y, center.z - x * s + z * c);
